@@ -154,6 +154,14 @@ namespace torneTec.Common.DeviceBaseObjectsLib
         }
     }
 
+    [ComEventInterface(typeof(_DsCaptureSettingsAddInEvents), typeof(_DsCaptureSettingsAddInEvents_EventProvider))]
+    [TypeLibType(TypeLibTypeFlags.FHidden)]
+    [ComVisible(false)]
+    public interface _DsCaptureSettingsAddInEvents_Event
+    {
+        event _DsCaptureSettingsAddInEvents_AddInChangedEventHandler AddInChanged;
+    }
+
     internal sealed partial class _DsCaptureSettingsAddInEvents_EventProvider : _DsCaptureSettingsAddInEvents_Event, IDisposable
     {
         /// <summary>
@@ -323,6 +331,14 @@ namespace torneTec.Common.DeviceBaseObjectsLib
             this.m_dwCookie = 0;
             this.m_CaptureSettingsModifiedDelegate = (_DsCaptureSettingsEvents_CaptureSettingsModifiedEventHandler)null;
         }
+    }
+
+    [ComEventInterface(typeof(_DsCaptureSettingsEvents), typeof(_DsCaptureSettingsEvents_EventProvider))]
+    [TypeLibType(TypeLibTypeFlags.FHidden)]
+    [ComVisible(false)]
+    public interface _DsCaptureSettingsEvents_Event
+    {
+        event _DsCaptureSettingsEvents_CaptureSettingsModifiedEventHandler CaptureSettingsModified;
     }
 
     internal sealed partial class _DsCaptureSettingsEvents_EventProvider : _DsCaptureSettingsEvents_Event, IDisposable
