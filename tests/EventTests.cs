@@ -69,4 +69,18 @@ public class EventTests
 
         Assert.Equal(new[] { "twice:R1:item_Created" }, heard);
     }
+
+    [Fact]
+    public void AfterReleaseNoHandlerHearsTheSource()
+    {
+        AddInEvents.AddInChanged += AddInHandler("first");
+        AddInEvents.AddInChanged += AddInHandler("second");
+        SettingsEvents.CaptureSettingsModified += () => heard.Add("settings");
+
+        captureSettings.Release();
+        captureSettings.FireAddInChanged("R1", ChangedReasonsTypes.item_Modified);
+        captureSettings.FireCaptureSettingsModified();
+
+        Assert.Empty(heard);
+    }
 }
