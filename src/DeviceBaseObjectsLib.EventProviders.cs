@@ -12,7 +12,7 @@ namespace torneTec.Common.DeviceBaseObjectsLib
             try
             {
                 // The same lock as add and remove, so no sink is advised or unadvised meanwhile.
-                Monitor.Enter((object)this, ref lockTaken);
+                Monitor.Enter(this, ref lockTaken);
                 // Without a connection point nothing is advised, and there is nothing to release.
                 if (this.m_ConnectionPoint == null)
                     return;
@@ -28,7 +28,7 @@ namespace torneTec.Common.DeviceBaseObjectsLib
                     }
                     while (index < count);
                 }
-                Marshal.ReleaseComObject((object)this.m_ConnectionPoint);
+                Marshal.ReleaseComObject(this.m_ConnectionPoint);
             }
             catch (Exception)
             {
@@ -38,7 +38,7 @@ namespace torneTec.Common.DeviceBaseObjectsLib
             finally
             {
                 if (lockTaken)
-                    Monitor.Exit((object)this);
+                    Monitor.Exit(this);
             }
         }
     }
@@ -51,7 +51,7 @@ namespace torneTec.Common.DeviceBaseObjectsLib
             try
             {
                 // The same lock as add and remove, so no sink is advised or unadvised meanwhile.
-                Monitor.Enter((object)this, ref lockTaken);
+                Monitor.Enter(this, ref lockTaken);
                 // Without a connection point nothing is advised, and there is nothing to release.
                 if (this.m_ConnectionPoint == null)
                     return;
@@ -67,7 +67,7 @@ namespace torneTec.Common.DeviceBaseObjectsLib
                     }
                     while (index < count);
                 }
-                Marshal.ReleaseComObject((object)this.m_ConnectionPoint);
+                Marshal.ReleaseComObject(this.m_ConnectionPoint);
             }
             catch (Exception)
             {
@@ -77,7 +77,7 @@ namespace torneTec.Common.DeviceBaseObjectsLib
             finally
             {
                 if (lockTaken)
-                    Monitor.Exit((object)this);
+                    Monitor.Exit(this);
             }
         }
     }

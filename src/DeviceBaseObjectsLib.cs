@@ -1,4 +1,3 @@
-using torneTec.Common.DeviceBaseObjectsLib;
 using System;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -150,7 +149,7 @@ namespace torneTec.Common.DeviceBaseObjectsLib
         internal _DsCaptureSettingsAddInEvents_SinkHelper()
         {
             this.m_dwCookie = 0;
-            this.m_AddInChangedDelegate = (_DsCaptureSettingsAddInEvents_AddInChangedEventHandler)null;
+            this.m_AddInChangedDelegate = null;
         }
     }
 
@@ -174,13 +173,11 @@ namespace torneTec.Common.DeviceBaseObjectsLib
 
         private void Init()
         {
-            System.Runtime.InteropServices.ComTypes.IConnectionPoint connectionPoint = (System.Runtime.InteropServices.ComTypes.IConnectionPoint)null;
             Guid guid = new Guid(new byte[16]
             {
-        (byte) 109, (byte) 133, (byte) 211, (byte) 141, (byte) 124, (byte) 12, (byte) 136, (byte) 70, (byte) 182, (byte) 8, (byte) 73, (byte) 246, (byte) 149, (byte) 158, (byte) 191,  (byte) 45
+                109, 133, 211, 141, 124, 12, 136, 70, 182, 8, 73, 246, 149, 158, 191, 45
             });
-            ((System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)this.m_wkConnectionPointContainer.Target).FindConnectionPoint(ref guid, out connectionPoint);
-            this.m_ConnectionPoint = (System.Runtime.InteropServices.ComTypes.IConnectionPoint)connectionPoint;
+            ((System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)this.m_wkConnectionPointContainer.Target).FindConnectionPoint(ref guid, out this.m_ConnectionPoint);
             this.m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
 
@@ -189,7 +186,7 @@ namespace torneTec.Common.DeviceBaseObjectsLib
             // The cast makes construction fail at once if the object is not a connection point
             // container. The WeakReference does not keep the COM object alive, because
             // trackResurrection is false.
-            this.m_wkConnectionPointContainer = new WeakReference((object)(System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)objConnectionPointContainer, false);
+            this.m_wkConnectionPointContainer = new WeakReference((System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)objConnectionPointContainer, false);
         }
 
         public event _DsCaptureSettingsAddInEvents_AddInChangedEventHandler AddInChanged
@@ -201,7 +198,7 @@ namespace torneTec.Common.DeviceBaseObjectsLib
                 {
                     // The lock is on this provider, so add and remove are serialized. The
                     // lockTaken flag makes sure Exit runs only when Enter actually succeeded.
-                    Monitor.Enter((object)this, ref lockTaken);
+                    Monitor.Enter(this, ref lockTaken);
                     // The connection point is found lazily on the first add. The container is held
                     // only weakly, so Init needs it to still be alive at that moment.
                     if (this.m_ConnectionPoint == null)
@@ -211,15 +208,15 @@ namespace torneTec.Common.DeviceBaseObjectsLib
                     // Each handler gets its own sink and its own Advise call. The cookie returned
                     // here is the only way to Unadvise this sink later, so it is stored on the
                     // sink before the sink is kept in the list.
-                    this.m_ConnectionPoint.Advise((object)sinkHelper, out pdwCookie);
+                    this.m_ConnectionPoint.Advise(sinkHelper, out pdwCookie);
                     sinkHelper.m_dwCookie = pdwCookie;
                     sinkHelper.m_AddInChangedDelegate = value;
-                    this.m_aEventSinkHelpers.Add((object)sinkHelper);
+                    this.m_aEventSinkHelpers.Add(sinkHelper);
                 }
                 finally
                 {
                     if (lockTaken)
-                        Monitor.Exit((object)this);
+                        Monitor.Exit(this);
                 }
             }
             remove
@@ -227,7 +224,7 @@ namespace torneTec.Common.DeviceBaseObjectsLib
                 bool lockTaken = false;
                 try
                 {
-                    Monitor.Enter((object)this, ref lockTaken);
+                    Monitor.Enter(this, ref lockTaken);
                     // The list is null before the first add and again after the last remove.
                     // Removing a handler in that state, or one that was never added, does nothing.
                     if (this.m_aEventSinkHelpers != null)
@@ -243,7 +240,7 @@ namespace torneTec.Common.DeviceBaseObjectsLib
                                 // same handler was added twice, only the first matching sink is
                                 // unadvised on each remove; the break stops the search after one
                                 // match.
-                                if (aEventSinkHelper.m_AddInChangedDelegate != null && aEventSinkHelper.m_AddInChangedDelegate.Equals((object)value))
+                                if (aEventSinkHelper.m_AddInChangedDelegate != null && aEventSinkHelper.m_AddInChangedDelegate.Equals(value))
                                 {
                                     this.m_aEventSinkHelpers.RemoveAt(index);
                                     this.m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
@@ -253,9 +250,9 @@ namespace torneTec.Common.DeviceBaseObjectsLib
                                     // again.
                                     if (count <= 1)
                                     {
-                                        Marshal.ReleaseComObject((object)this.m_ConnectionPoint);
-                                        this.m_ConnectionPoint = (System.Runtime.InteropServices.ComTypes.IConnectionPoint)null;
-                                        this.m_aEventSinkHelpers = (System.Collections.ArrayList)null;
+                                        Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                                        this.m_ConnectionPoint = null;
+                                        this.m_aEventSinkHelpers = null;
                                     }
                                     break;
                                 }
@@ -268,15 +265,15 @@ namespace torneTec.Common.DeviceBaseObjectsLib
                 finally
                 {
                     if (lockTaken)
-                        Monitor.Exit((object)this);
+                        Monitor.Exit(this);
                 }
             }
         }
 
         public void Dispose()
         {
-            typeof(object).GetMethod("Finalize", BindingFlags.NonPublic | BindingFlags.Instance).Invoke((object)this, null);
-            GC.SuppressFinalize((object)this);
+            typeof(object).GetMethod("Finalize", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(this, null);
+            GC.SuppressFinalize(this);
         }
     }
 
@@ -329,7 +326,7 @@ namespace torneTec.Common.DeviceBaseObjectsLib
         internal _DsCaptureSettingsEvents_SinkHelper()
         {
             this.m_dwCookie = 0;
-            this.m_CaptureSettingsModifiedDelegate = (_DsCaptureSettingsEvents_CaptureSettingsModifiedEventHandler)null;
+            this.m_CaptureSettingsModifiedDelegate = null;
         }
     }
 
@@ -353,13 +350,11 @@ namespace torneTec.Common.DeviceBaseObjectsLib
 
         private void Init()
         {
-            System.Runtime.InteropServices.ComTypes.IConnectionPoint connectionPoint = (System.Runtime.InteropServices.ComTypes.IConnectionPoint)null;
             Guid guid = new Guid(new byte[16]
             {
-      (byte) 228, (byte) 142, (byte) 141, (byte) 226, (byte) 170, (byte) 165, (byte) 9, (byte) 69, (byte) 131, (byte) 158, (byte) 12, (byte) 113, (byte) 164, (byte) 183, (byte) 174,  (byte) 144
+                228, 142, 141, 226, 170, 165, 9, 69, 131, 158, 12, 113, 164, 183, 174, 144
             });
-            ((System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)this.m_wkConnectionPointContainer.Target).FindConnectionPoint(ref guid, out connectionPoint);
-            this.m_ConnectionPoint = (System.Runtime.InteropServices.ComTypes.IConnectionPoint)connectionPoint;
+            ((System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)this.m_wkConnectionPointContainer.Target).FindConnectionPoint(ref guid, out this.m_ConnectionPoint);
             this.m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
 
@@ -368,7 +363,7 @@ namespace torneTec.Common.DeviceBaseObjectsLib
             // The cast makes construction fail at once if the object is not a connection point
             // container. The WeakReference does not keep the COM object alive, because
             // trackResurrection is false.
-            this.m_wkConnectionPointContainer = new WeakReference((object)(System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)objConnectionPointContainer, false);
+            this.m_wkConnectionPointContainer = new WeakReference((System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)objConnectionPointContainer, false);
         }
 
         public event _DsCaptureSettingsEvents_CaptureSettingsModifiedEventHandler CaptureSettingsModified
@@ -380,7 +375,7 @@ namespace torneTec.Common.DeviceBaseObjectsLib
                 {
                     // The lock is on this provider, so add and remove are serialized. The
                     // lockTaken flag makes sure Exit runs only when Enter actually succeeded.
-                    Monitor.Enter((object)this, ref lockTaken);
+                    Monitor.Enter(this, ref lockTaken);
                     // The connection point is found lazily on the first add. The container is held
                     // only weakly, so Init needs it to still be alive at that moment.
                     if (this.m_ConnectionPoint == null)
@@ -390,15 +385,15 @@ namespace torneTec.Common.DeviceBaseObjectsLib
                     // Each handler gets its own sink and its own Advise call. The cookie returned
                     // here is the only way to Unadvise this sink later, so it is stored on the
                     // sink before the sink is kept in the list.
-                    this.m_ConnectionPoint.Advise((object)sinkHelper, out pdwCookie);
+                    this.m_ConnectionPoint.Advise(sinkHelper, out pdwCookie);
                     sinkHelper.m_dwCookie = pdwCookie;
                     sinkHelper.m_CaptureSettingsModifiedDelegate = value;
-                    this.m_aEventSinkHelpers.Add((object)sinkHelper);
+                    this.m_aEventSinkHelpers.Add(sinkHelper);
                 }
                 finally
                 {
                     if (lockTaken)
-                        Monitor.Exit((object)this);
+                        Monitor.Exit(this);
                 }
             }
             remove
@@ -406,7 +401,7 @@ namespace torneTec.Common.DeviceBaseObjectsLib
                 bool lockTaken = false;
                 try
                 {
-                    Monitor.Enter((object)this, ref lockTaken);
+                    Monitor.Enter(this, ref lockTaken);
                     // The list is null before the first add and again after the last remove.
                     // Removing a handler in that state, or one that was never added, does nothing.
                     if (this.m_aEventSinkHelpers != null)
@@ -422,7 +417,7 @@ namespace torneTec.Common.DeviceBaseObjectsLib
                                 // same handler was added twice, only the first matching sink is
                                 // unadvised on each remove; the break stops the search after one
                                 // match.
-                                if (aEventSinkHelper.m_CaptureSettingsModifiedDelegate != null && aEventSinkHelper.m_CaptureSettingsModifiedDelegate.Equals((object)value))
+                                if (aEventSinkHelper.m_CaptureSettingsModifiedDelegate != null && aEventSinkHelper.m_CaptureSettingsModifiedDelegate.Equals(value))
                                 {
                                     this.m_aEventSinkHelpers.RemoveAt(index);
                                     this.m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
@@ -432,9 +427,9 @@ namespace torneTec.Common.DeviceBaseObjectsLib
                                     // again.
                                     if (count <= 1)
                                     {
-                                        Marshal.ReleaseComObject((object)this.m_ConnectionPoint);
-                                        this.m_ConnectionPoint = (System.Runtime.InteropServices.ComTypes.IConnectionPoint)null;
-                                        this.m_aEventSinkHelpers = (System.Collections.ArrayList)null;
+                                        Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                                        this.m_ConnectionPoint = null;
+                                        this.m_aEventSinkHelpers = null;
                                     }
                                     break;
                                 }
@@ -447,15 +442,15 @@ namespace torneTec.Common.DeviceBaseObjectsLib
                 finally
                 {
                     if (lockTaken)
-                        Monitor.Exit((object)this);
+                        Monitor.Exit(this);
                 }
             }
         }
 
         public void Dispose()
         {
-            typeof(object).GetMethod("Finalize", BindingFlags.NonPublic | BindingFlags.Instance).Invoke((object)this, null);
-            GC.SuppressFinalize((object)this);
+            typeof(object).GetMethod("Finalize", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(this, null);
+            GC.SuppressFinalize(this);
         }
     }
 }
